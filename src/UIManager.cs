@@ -48,6 +48,8 @@ public class UIManager : MonoBehaviour
 
     public void changeStateToInGameElements()
     {
+        endGamePanel.SetActive(false);
+        ingamePanel.SetActive(true);
     }
 
     public void setScore(int score)
