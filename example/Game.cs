@@ -50,10 +50,7 @@ public static class Game
     {
         Engine.Reset();
         Make<Camera>("Main Camera").gameObject.tag = "MainCamera";
-        var terrain = Make<EdgeCollider2D>("Terrain").gameObject.AddComponent<ZippyTerrain2DEndless>();
-
         var gameManager = Make<GameManager>("GameManager");
-        gameManager.zippyTerrain2DEndless = terrain;
         gameManager.stonePrefab = Rider<Stone>("Stone", "Stone", 1f).gameObject;
         gameManager.stonePrefab.SetActive(false);
         gameManager.fakePlayerPrefab = Rider<FakePlayer>("FakePlayer", "FakePlayer", 0.5f).gameObject;
@@ -89,6 +86,8 @@ public static class Game
 
         Make<OffsetScroll>("Background").bg0 = background = new Material();
         Make<adController>("Ads");
+        // After the rider, so that the ground is laid where the camera has just gone.
+        gameManager.zippyTerrain2DEndless = Make<EdgeCollider2D>("Terrain").gameObject.AddComponent<ZippyTerrain2DEndless>();
         Engine.Load();
     }
 

@@ -91,7 +91,6 @@ namespace UnityEngine
     {
         internal static System.Random random = new System.Random(1);
         public static int Range(int min, int max) => random.Next(min, max);
-        public static float Range(float min, float max) => min + (float)random.NextDouble() * (max - min);
     }
 
     public static class Time

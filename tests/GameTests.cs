@@ -13,11 +13,13 @@ using Xunit;
 /// </summary>
 public class GameTests
 {
+    static readonly string prefs = Path.Combine(Path.GetTempPath(), "rider-tests-playerprefs.txt");
     readonly StringWriter output = new StringWriter();
 
     public GameTests()
     {
-        Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.GetTempFileName());
+        File.Delete(prefs);
+        Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", prefs);
         Console.SetOut(output);
     }
 
