@@ -66,16 +66,13 @@ public static class Game
         player.jumpedSprite = new Sprite { name = "jumped" };
         player.playerAboveGo = Make("Above", player.transform);
         player.playText = Make<TextMeshPro>("Play", player.playerAboveGo.transform);
-        player.playText.text = "TAP TO PLAY";
         player.bestScoreText = Make<TextMeshPro>("Best", player.playerAboveGo.transform);
-        player.bestScoreText.text = "BEST";
         player.bestScoreValue = Make<TextMeshPro>("BestValue", player.playerAboveGo.transform);
 
         var ui = Make<UIManager>("UI");
         ui.scoreText = Make<Text>("Score", ui.transform);
         ui.bestScoreText = Make<Text>("BestScore", ui.transform);
         ui.gameOverText = Make<Text>("GameOver", ui.transform);
-        ui.gameOverText.text = "GAME OVER";
         ui.tutorial = Make<Image>("Tutorial", ui.transform);
         ui.ingamePanel = Make("InGamePanel", ui.transform, false);
         ui.endGamePanel = Make("EndGamePanel", ui.transform, false);
