@@ -165,7 +165,8 @@ public class UIManager : MonoBehaviour
         perfectText.text = "PERFECT X" + perfectCounter + "!";
         perfectText.gameObject.SetActive(true);
 
-        // Each call starts a new hide coroutine; an older one can hide newer text early.
+        // Each call restarts the hide coroutine, so an older one cannot hide newer text early.
+        StopCoroutine("hideCrushAndPerfectText");
         StartCoroutine("hideCrushAndPerfectText", 1f);
     }
 
@@ -174,6 +175,7 @@ public class UIManager : MonoBehaviour
         crushAndFlipText.text = "CHECK! +50";
         crushAndFlipText.gameObject.SetActive(true);
 
+        StopCoroutine("hideCrushAndPerfectText");
         StartCoroutine("hideCrushAndPerfectText", 1f);
     }
 
@@ -182,6 +184,7 @@ public class UIManager : MonoBehaviour
         crushAndFlipText.text = "CRUSH! +500";
         crushAndFlipText.gameObject.SetActive(true);
 
+        StopCoroutine("hideCrushAndPerfectText");
         StartCoroutine("hideCrushAndPerfectText", 1f);
     }
 

@@ -426,12 +426,12 @@ namespace Gameplay.Player
 
             for(; ; )
             {
+                yield return new WaitForSeconds(1f);
                 perfectDuration--;
                 if(perfectDuration<=0f)
                 {
                     perfectCounter = 1;
                 }
-                yield return new WaitForSeconds(1f);
             }
         }
 
@@ -456,9 +456,9 @@ namespace Gameplay.Player
             float warnAngleMax = 75f;
 
             bool hasFlipped = false;
-            // Angles above 180 are taken as having spun past half a turn and moved into -180 to 0;
-            // e.g. 340 becomes -20.
-            if (lastRotation > 180f)
+            // Angles above 180 are taken as having spun past half a turn and moved a turn at a time
+            // into -180 to 180; e.g. 340 and 700 become -20.
+            while (lastRotation > 180f)
             {
                 hasFlipped = true;
                 lastRotation -= 360f;
