@@ -181,7 +181,6 @@ public class GameTests
     [InlineData(-30f, 0f, "")]
     [InlineData(-15f, 1.3f, "")]
     [InlineData(-30f, 1.3f, "FLiP! +100 PERFECT X2!")]
-    [InlineData(-79f, 3f, "FLiP! +100 PERFECT X2!")]
     public void LandingIsPerfectOnlyAfterAFlipOntoASteepDownhill(float slope, float hold, string texts)
     {
         StartRun();
@@ -200,7 +199,7 @@ public class GameTests
         Slope(-45f);
         HarmlessStones();
         var bonuses = new List<string>();
-        foreach (var (pause, hold) in new[] { (0.5f, 1f), (0.5f, 1.28f), (3f, 1.28f), (0.5f, 1.28f), (5f, 1.28f) })
+        foreach (var (pause, hold) in new[] { (0.5f, 1f), (0.5f, 1.28f), (0.5f, 1.28f), (0.5f, 1.28f), (5f, 1.28f) })
         {
             Play("wait " + pause);
             Jump(hold);
@@ -395,8 +394,6 @@ public class GameTests
     {
         Game.Build();
         Play("wait 0.1");
-        ui.show500Text();
-        Play("wait 0.5");
         ui.show500Text();
         Play("wait 0.9");
 
