@@ -128,11 +128,11 @@ public class GameManager : MonoBehaviour
     void generateStone()
     {
         GameObject go = Instantiate(stonePrefab, Vector2.zero, Quaternion.identity);
-        go.gameObject.SetActive(true);
+        go.SetActive(true);
         // Placed 220 to 329 units ahead at the player's height; the Stone script then pushes it
         // down onto the terrain.
-        go.transform.position = new Vector2(PlayerController.instance.gameObject.transform.position.x+ Random.Range(220,330), 
-            PlayerController.instance.gameObject.transform.position.y);
+        go.transform.position = new Vector2(PlayerController.instance.transform.position.x+ Random.Range(220,330), 
+            PlayerController.instance.transform.position.y);
 
         generatedStoneList.Add(go);
     }
@@ -143,8 +143,8 @@ public class GameManager : MonoBehaviour
      
         // Decoys appear closer than stones, 110 to 149 units ahead, so the rider reaches them
         // sooner.
-        go.transform.position = new Vector2(PlayerController.instance.gameObject.transform.position.x + Random.Range(110, 150),
-            PlayerController.instance.gameObject.transform.position.y);
+        go.transform.position = new Vector2(PlayerController.instance.transform.position.x + Random.Range(110, 150),
+            PlayerController.instance.transform.position.y);
 
         generatedFakePlayerList.Add(go);
     }

@@ -319,7 +319,7 @@ namespace Gameplay.Player
 
             if(isUsingSecondChance)
             {
-                playerAboveGo.gameObject.SetActive(false);
+                playerAboveGo.SetActive(false);
             }
             UIManager.instance.gameStarted();
 
@@ -349,7 +349,7 @@ namespace Gameplay.Player
                 bestScoreText.gameObject.SetActive(true);
                 bestScoreValue.text = string.Empty + score;
                 bestScoreValue.gameObject.SetActive(true);
-                playerAboveGo.gameObject.SetActive(true);
+                playerAboveGo.SetActive(true);
 
                 _isAlive = false;
                 _body.bodyType = RigidbodyType2D.Static;
@@ -385,7 +385,7 @@ namespace Gameplay.Player
 
                     bestScoreValue.text = string.Empty + score;
                     bestScoreValue.gameObject.SetActive(true);
-                    playerAboveGo.gameObject.SetActive(true);
+                    playerAboveGo.SetActive(true);
                     _body.bodyType = RigidbodyType2D.Static;
                     trail.enabled = false;
 
