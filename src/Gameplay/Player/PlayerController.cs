@@ -271,19 +271,16 @@ namespace Gameplay.Player
                 return;
             }
 
-            Vector3 pos = transform.position + new Vector3(0, 0, 0);
             // Looks for terrain along the rider's down axis within 100 units, filtered by lm.
-            RaycastHit2D hit = Physics2D.Raycast(pos, -transform.up, 100f, lm);
+            RaycastHit2D hit = Physics2D.Raycast(transform.position, -transform.up, 100f, lm);
 
             if (hit.collider!=null && !onJump)
             {
                 // Crossing the normal with (1,1,1) gives a vector along the slope; Abs forces it
                 // forward.
                 Vector3 norm = Vector3.Cross(hit.normal, Vector3.one);
-                float x = norm.x;
-                float y = norm.y;
 
-                _body.velocity = new Vector3(Mathf.Abs(x), y, 0);
+                _body.velocity = new Vector3(Mathf.Abs(norm.x), norm.y, 0);
                 // On the ground the speed is always pinned to maxSpeed, 37.
                 _body.velocity = _body.velocity.normalized *maxSpeed;
 
@@ -445,14 +442,11 @@ namespace Gameplay.Player
                 return 0;
             }
 
-            Vector3 angle = other.contacts[0].normal;
             // Turns the contact normal into the surface direction, measured as an angle by Atan2.
-            angle = Vector3.Cross(angle, Vector3.forward);
-            float x = angle.x;
-            float y = angle.y;
+            Vector3 surfaceDirection = Vector3.Cross(other.contacts[0].normal, Vector3.forward);
 
 
-            float angleF = Mathf.Atan2(y, x) * Mathf.Rad2Deg;
+            float surfaceAngle = Mathf.Atan2(surfaceDirection.y, surfaceDirection.x) * Mathf.Rad2Deg;
             float warnAngleMax = 75f;
 
             bool hasFlipped = false;
@@ -464,14 +458,14 @@ namespace Gameplay.Player
                 lastRotation -= 360f;
             }
 
-            float angleDiff = Mathf.Abs(angleF - lastRotation);
+            float angleDiff = Mathf.Abs(surfaceAngle - lastRotation);
             angleDiff %= 360f;
 
-            Debug.Log(" $$$ angle : " + angleF + ",lastRotation : " + lastRotation + ", angleDiff : " + angleDiff + ", hasflipped : " + hasFlipped);
+            Debug.Log(" $$$ angle : " + surfaceAngle + ",lastRotation : " + lastRotation + ", angleDiff : " + angleDiff + ", hasflipped : " + hasFlipped);
 
             // Perfect only when the rider spun, lands on a slope below -20 degrees and matches it
             // within 34 degrees.
-            if(hasFlipped && angleF<-20f && lastRotation<= 0f && angleDiff<=34f)
+            if(hasFlipped && surfaceAngle<-20f && lastRotation<= 0f && angleDiff<=34f)
             {
                
                 return 2;
