@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class Stone : MonoBehaviour
 {
-    bool isHittoGround;
+    bool hasHitGround;
     Rigidbody2D _rigidbody2D;
     // Start is called before the first frame update
     void Start()
@@ -16,7 +16,7 @@ public class Stone : MonoBehaviour
 
     void FixedUpdate()
     {
-        if (!isHittoGround)
+        if (!hasHitGround)
         {
             // An impulse every physics step, so the falling speed keeps building until impact.
             _rigidbody2D.AddForce(new Vector2(0, -6f), ForceMode2D.Impulse);
@@ -25,11 +25,11 @@ public class Stone : MonoBehaviour
 
     private void OnCollisionEnter2D(Collision2D other)
     {
-        if(!isHittoGround)
+        if(!hasHitGround)
         {
             // Any first contact, ground or player, fixes the stone in place.
             _rigidbody2D.bodyType = RigidbodyType2D.Static;
-            isHittoGround = true;
+            hasHitGround = true;
         }
     }
 }
